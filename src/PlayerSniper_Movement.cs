@@ -275,9 +275,9 @@ public partial class PlayerSniper_Movement : MonoBehaviour
 			m_head_punch -= punchdiff.normalized*puncheDiff;
 		}
 		
-		// The lower of the movement FOV offset and the zoom offset wins, so zooming in overrides
-		// sprint widening.
-		heightDiff = Mathf.Min(m_head_fov,m_head_fov_offset) - m_head_fov_actual;
+		// While zoomed (a negative zoom offset) the lower of the movement FOV offset and the zoom
+		// offset wins, so zooming in overrides sprint widening; unzoomed, the movement offset applies.
+		heightDiff = (m_head_fov_offset < 0.0f ? Mathf.Min(m_head_fov,m_head_fov_offset) : m_head_fov) - m_head_fov_actual;
 		// FOV moves at least a fifth of the gap per frame, or up to 30 degrees per second when the
 		// gap is small.
 		heightDiff = Mathf.Max(Mathf.Abs(heightDiff)/5.0f,Mathf.Min(Mathf.Abs(heightDiff),30.0f*Time.deltaTime))*Mathf.Sign(heightDiff);
