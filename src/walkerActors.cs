@@ -394,6 +394,7 @@ public class walkerActors : MonoBehaviour
 			    if(_walker.dead && _dist > 200.0f)
 			    {
 					_walker.dead = false;
+					m_walkers[i] = _walker;
 				}
 			    
 			    if(_walker.active)
