@@ -97,17 +97,16 @@ public static class Program
 
 	private static void PrintGizmos()
 	{
-		System.Collections.Generic.Dictionary<string, int> counts = new System.Collections.Generic.Dictionary<string, int>();
+		System.Collections.Generic.Dictionary<MonoBehaviour, int> counts = new System.Collections.Generic.Dictionary<MonoBehaviour, int>();
 		foreach (Gizmos.Shape shape in Host.DrawGizmos())
 		{
-			string key = shape.owner.name + " (" + shape.owner.GetType().Name + ")";
 			int count;
-			counts.TryGetValue(key, out count);
-			counts[key] = count + 1;
+			counts.TryGetValue(shape.owner, out count);
+			counts[shape.owner] = count + 1;
 		}
-		foreach (System.Collections.Generic.KeyValuePair<string, int> pair in counts)
+		foreach (System.Collections.Generic.KeyValuePair<MonoBehaviour, int> pair in counts)
 		{
-			System.Console.WriteLine("gizmos " + pair.Key + ": " + pair.Value + " shapes");
+			System.Console.WriteLine("gizmos " + pair.Key.name + " (" + pair.Key.GetType().Name + ") at " + pair.Key.transform.position + ": " + pair.Value + " shapes");
 		}
 	}
 }

@@ -320,7 +320,8 @@ public class GameplayHunter : MonoBehaviour
 			}
 		}
 		
-		if (f1)
+		// A dead player completes nothing: with every player dead the mission fails below.
+		if (f1 && m_players.Exists(snip => !snip.isDead))
 		{
 			o_state = State_Gameend;
 		}

@@ -128,13 +128,23 @@ public class MissionTests
 	}
 
 	[Fact]
-	public void MissionFailsWhenThePlayerDies()
+	public void MissionFailsWhenThePlayerDiesWhileSeekingOrEscaping()
 	{
 		StartWithoutShips();
 		Run(5);
 		Movement.Health = -1f;
 		Run(5);
 		Assert.True(Shows("MISSION FAILURE"));
+
+		Start();
+		Run(4);
+		Levels.Ships[0].transform.Find("core").GetComponent<AlienCore>().Shot = true;
+		Run(30);
+		Assert.True(Shows("ESCAPE"));
+		Movement.Health = -1f;
+		Run(5);
+		Assert.True(Shows("MISSION FAILURE"));
+		Assert.False(Shows("MISSION COMPLETE"));
 	}
 }
 
