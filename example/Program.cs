@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
@@ -97,14 +98,14 @@ public static class Program
 
 	private static void PrintGizmos()
 	{
-		System.Collections.Generic.Dictionary<MonoBehaviour, int> counts = new System.Collections.Generic.Dictionary<MonoBehaviour, int>();
+		Dictionary<MonoBehaviour, int> counts = new Dictionary<MonoBehaviour, int>();
 		foreach (Gizmos.Shape shape in Host.DrawGizmos())
 		{
 			int count;
 			counts.TryGetValue(shape.owner, out count);
 			counts[shape.owner] = count + 1;
 		}
-		foreach (System.Collections.Generic.KeyValuePair<MonoBehaviour, int> pair in counts)
+		foreach (KeyValuePair<MonoBehaviour, int> pair in counts)
 		{
 			System.Console.WriteLine("gizmos " + pair.Key.name + " (" + pair.Key.GetType().Name + ") at " + pair.Key.transform.position + ": " + pair.Value + " shapes");
 		}

@@ -9,32 +9,8 @@ public partial class PlayerSniper_Movement : MonoBehaviour
 	/// </summary>
 	private bool FindLedge(out Vector3 o_ledgePosition, out Vector3 o_ledgeNormal, out bool o_climbable, float n_heightMax, float n_heightMin)
 	{
-		return FindTop(out o_ledgePosition, out o_ledgeNormal, out o_climbable, n_heightMax, n_heightMin);
-	}
-	
-	/// <summary>
-	/// The same search as FindLedge, called with a lower band: a step the player climbs straight
-	/// onto.
-	/// </summary>
-	private bool FindStep(out Vector3 o_ledgePosition, out Vector3 o_ledgeNormal, out bool o_climbable, float n_heightMax, float n_heightMin)
-	{
-		return FindTop(out o_ledgePosition, out o_ledgeNormal, out o_climbable, n_heightMax, n_heightMin);
-	}
-	
-	/// <summary>
-	/// True while the player acts like a pedestrian: alive, on the ground, not sprinting, crouching
-	/// or leaning, and not on a ladder or ledge (the body is only kinematic there).
-	/// </summary>
-	public bool GetBeingNormal()
-	{
-		return !m_plDead && m_grounded && !m_plSprinting && !m_plCrouching &&
-			Mathf.Abs(m_plLeaning) <= 0.5f && !rigidbody.isKinematic;
-	}
-	
-	private bool FindTop(out Vector3 o_topPosition, out Vector3 o_topNormal, out bool o_climbable, float n_heightMax, float n_heightMin)
-	{
-		o_topPosition = Vector3.zero;
-		o_topNormal = Vector3.zero;
+		o_ledgePosition = Vector3.zero;
+		o_ledgeNormal = Vector3.zero;
 		o_climbable = false;
 		
 		Vector3 forward = transform.rotation*Vector3.forward;
@@ -50,21 +26,40 @@ public partial class PlayerSniper_Movement : MonoBehaviour
 			{
 				// Where no wall face is hit below the top (as on a ladder), the normal is the
 				// reverse of the facing.
-				o_topPosition = hitInfo.point;
-				o_topNormal = -forward;
+				o_ledgePosition = hitInfo.point;
+				o_ledgeNormal = -forward;
 				Vector3 face_from = transform.position;
 				face_from.y = hitInfo.point.y - 0.1f;
 				if (Physics.Raycast(face_from, forward, out hitInfo, reach + 0.1f, 1 << 8))
 				{
-					o_topNormal = new Vector3(hitInfo.normal.x, 0.0f, hitInfo.normal.z).normalized;
-					o_topPosition = new Vector3(hitInfo.point.x, o_topPosition.y, hitInfo.point.z);
+					o_ledgeNormal = new Vector3(hitInfo.normal.x, 0.0f, hitInfo.normal.z).normalized;
+					o_ledgePosition = new Vector3(hitInfo.point.x, o_ledgePosition.y, hitInfo.point.z);
 				}
 				// Climbable when nothing stands above the top within the standing height.
-				Vector3 room_from = o_topPosition - o_topNormal*0.5f + new Vector3(0.0f, 0.05f, 0.0f);
+				Vector3 room_from = o_ledgePosition - o_ledgeNormal*0.5f + new Vector3(0.0f, 0.05f, 0.0f);
 				o_climbable = !Physics.Raycast(room_from, Vector3.up, 4.4f, 1 << 8);
 				return true;
 			}
 		}
 		return false;
+	}
+	
+	/// <summary>
+	/// The same search as FindLedge, called with a lower band: a step the player climbs straight
+	/// onto.
+	/// </summary>
+	private bool FindStep(out Vector3 o_ledgePosition, out Vector3 o_ledgeNormal, out bool o_climbable, float n_heightMax, float n_heightMin)
+	{
+		return FindLedge(out o_ledgePosition, out o_ledgeNormal, out o_climbable, n_heightMax, n_heightMin);
+	}
+	
+	/// <summary>
+	/// True while the player acts like a pedestrian: alive, on the ground, not sprinting, crouching
+	/// or leaning, and not on a ladder or ledge (the body is only kinematic there).
+	/// </summary>
+	public bool GetBeingNormal()
+	{
+		return !m_plDead && m_grounded && !m_plSprinting && !m_plCrouching &&
+			Mathf.Abs(m_plLeaning) <= 0.5f && !rigidbody.isKinematic;
 	}
 }

@@ -75,7 +75,7 @@ namespace UnityEngine
 				Send(running, "FixedUpdate");
 				foreach (Rigidbody body in Scene.st_bodies.ToArray())
 				{
-					if (!body.m_destroyed && body.gameObject.m_inScene && body.gameObject.activeInHierarchy)
+					if (!body.m_destroyed && body.gameObject.activeInScene)
 					{
 						body.Step(Time.FIXED_STEP);
 					}
@@ -86,8 +86,9 @@ namespace UnityEngine
 			Send(running, "Update");
 			Send(running, "LateUpdate");
 
-			List<KeyValuePair<Object, double>> due = Scene.st_pendingDestroys.Where(p => p.Value <= Time.st_time + 1e-7).ToList();
-			Scene.st_pendingDestroys.RemoveAll(p => p.Value <= Time.st_time + 1e-7);
+			System.Predicate<KeyValuePair<Object, double>> isDue = p => p.Value <= Time.st_time + 1e-7;
+			List<KeyValuePair<Object, double>> due = Scene.st_pendingDestroys.FindAll(isDue);
+			Scene.st_pendingDestroys.RemoveAll(isDue);
 			foreach (KeyValuePair<Object, double> pair in due)
 			{
 				Scene.DestroyNow(pair.Key);
@@ -141,7 +142,7 @@ namespace UnityEngine
 			foreach (GameObject go in Scene.st_objects)
 			{
 				T c = go.GetComponent<T>();
-				if (c != null && !go.m_destroyed && go.m_inScene && go.activeInHierarchy)
+				if (c != null && go.activeInScene)
 				{
 					found.Add(c);
 				}

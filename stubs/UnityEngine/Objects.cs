@@ -117,10 +117,15 @@ namespace UnityEngine
 		public Transform transform { get { return (Transform)m_components[0]; } }
 		public bool activeSelf { get { return m_active; } }
 
-		internal bool activeInHierarchy
+		/// <summary>In the scene, not destroyed, and active together with all its parents.</summary>
+		internal bool activeInScene
 		{
 			get
 			{
+				if (m_destroyed || !m_inScene)
+				{
+					return false;
+				}
 				for (Transform t = transform; t != null; t = t.parent)
 				{
 					if (!t.gameObject.m_active)
@@ -181,7 +186,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in Scene.st_objects)
 			{
-				if (go.tag == tag && go.m_inScene && !go.m_destroyed && go.activeInHierarchy)
+				if (go.tag == tag && go.activeInScene)
 				{
 					return go;
 				}
@@ -273,7 +278,7 @@ namespace UnityEngine
 
 		internal bool isActiveAndEnabled
 		{
-			get { return enabled && !m_destroyed && m_gameObject.m_inScene && m_gameObject.activeInHierarchy; }
+			get { return enabled && !m_destroyed && m_gameObject.activeInScene; }
 		}
 	}
 

@@ -38,7 +38,7 @@ namespace UnityEngine
 			foreach (Collider c in Scene.CollidersOn(layerMask))
 			{
 				GameObject go = c.gameObject;
-				if (c.m_destroyed || !go.m_inScene || !go.activeInHierarchy)
+				if (c.m_destroyed || !go.activeInScene)
 				{
 					continue;
 				}
