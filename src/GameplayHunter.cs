@@ -60,13 +60,14 @@ public class GameplayHunter : MonoBehaviour
 	
 		int i = 0;
 		int j = 0;
-		// Picks random enemies until m_commanderCount are marked. It never ends if too few can be
-		// commanders, and one enemy can be picked twice.
-		while (i < m_commanderCount)
+		// Picks random enemies, each once, until m_commanderCount are marked or no other one can be
+		// a commander.
+		while (i < m_commanderCount && AlienEnemy.EnemyList.Exists(e => e.m_canBeCommander && !e.m_borderPatrol && !m_commanders.Contains(e)))
 		{
 			j = Random.Range(0, AlienEnemy.EnemyList.Count);
 			if (AlienEnemy.EnemyList[j].m_canBeCommander &&
-				!AlienEnemy.EnemyList[j].m_borderPatrol)
+				!AlienEnemy.EnemyList[j].m_borderPatrol &&
+				!m_commanders.Contains(AlienEnemy.EnemyList[j]))
 			{
 				AlienEnemy.EnemyList[j].SetAsCommander();
 				m_commanders.Add(AlienEnemy.EnemyList[j]);

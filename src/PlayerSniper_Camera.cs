@@ -25,6 +25,7 @@ public class PlayerSniper_Camera : MonoBehaviour {
 
 		m_person_angle.y += (Input.GetAxis("TurnX"));
 		m_camera_angle.x -= (Input.GetAxis("TurnY"));
+		m_camera_angle.x = Mathf.Min(90f, Mathf.Max(-90f, m_camera_angle.x));
 
 		transform.rotation = Quaternion.Euler(m_person_angle);
 		m_camera.rotation  = transform.rotation * Quaternion.Euler(m_camera_angle);

@@ -175,7 +175,9 @@ public class PlayerSniper_Rifle : MonoBehaviour {
                     }
                 }
 
-                if (m_blocked && m_holdstate != HoldState.BUSY && m_holdstate != HoldState.RELAX) {
+                // A shot's recoil is left to settle, so a blocked rifle still hands over to the bolt.
+                if (m_blocked && m_holdstate != HoldState.BUSY && m_holdstate != HoldState.RELAX
+                    && m_holdstate != HoldState.FIRE && m_holdstate != HoldState.SCOPE_FIRE) {
                     m_holdstate = HoldState.RELAX;
                 }
 

@@ -70,7 +70,9 @@ public class enemyProjectile : MonoBehaviour {
 
 			// Particle children are detached and left to fade out, and trails self-destruct, so
 			// effects outlive the projectile instead of vanishing with it.
-			foreach( Transform child in transform ){
+			// Gone over from the last child, so detaching one does not skip the next.
+			for( int i = transform.childCount - 1; i >= 0; i-- ){
+				Transform child = transform.GetChild( i );
 				if( child.particleSystem ){
 					child.particleSystem.enableEmission = false;
 					Object.Destroy( child.gameObject, 3.0f );

@@ -20,6 +20,8 @@ public class PlayerSimple_Camera : MonoBehaviour
 		// Yaw turns the whole body; pitch turns only the camera, relative to the body.
 		m_person_angle.y += Input.GetAxis("TurnX");
 		m_camera_angle.x -= Input.GetAxis("TurnY");
+		// Pitch stops at straight up and straight down, so the view never turns upside down.
+		m_camera_angle.x = Mathf.Min(90.0f, Mathf.Max(-90.0f, m_camera_angle.x));
 		
 		this.transform.rotation = Quaternion.Euler(m_person_angle);
 		m_camera.rotation = this.transform.rotation * Quaternion.Euler(m_camera_angle);

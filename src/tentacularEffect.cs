@@ -14,10 +14,10 @@ public class tentacularEffect : MonoBehaviour
 	// Use this for initialization
 	void Start() 
 	{
-		foreach (Transform child in this.transform)
+		// Children already there are removed, so only the tentacles made below remain.
+		while (this.transform.childCount > 0)
 		{
-			// DestroyImmediate gets the child Transform, not its GameObject.
-			DestroyImmediate(child);
+			DestroyImmediate(this.transform.GetChild(0).gameObject);
 		}
 		
 		TentacleInit();

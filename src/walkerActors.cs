@@ -334,8 +334,8 @@ public class walkerActors : MonoBehaviour
 			
 			_walker.velocity.y = 0;
 			// Integrates with the velocity stored before this frame's steering, so new steering
-			// takes effect a frame later.
-			Vector3 _next_pos2 = m_walkers[i].position;
+			// takes effect a frame later; the position keeps this frame's separation push.
+			Vector3 _next_pos2 = _walker.position;
 			_next_pos2 += m_walkers[i].velocity * Time.deltaTime;
 			
 			_walker.position = _next_pos2;

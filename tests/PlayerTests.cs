@@ -85,7 +85,15 @@ public class RifleTests
 		Assert.NotNull(GunshotSound());
 		Assert.Equal(PlayerSniper_Rifle.HoldState.FIRE, Rifle.GetHoldState());
 
-		Run(40);
+		// A wall within reach while the recoil settles still leaves the bolt to be worked.
+		Transform camera = Player.Find("Camera");
+		GameObject wall = new GameObject("wall");
+		wall.layer = 8;
+		wall.AddComponent<BoxCollider>();
+		wall.transform.position = camera.position + camera.forward * 1.5f;
+		Run(20);
+		Object.Destroy(wall);
+		Run(20);
 		Assert.Equal(PlayerSniper_Rifle.HoldState.BOLT, Rifle.GetHoldState());
 		Run(30, "TurnX", 1f);
 		Assert.Equal(PlayerSniper_Rifle.HoldState.BOLT, Rifle.GetHoldState());

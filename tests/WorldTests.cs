@@ -33,7 +33,14 @@ public class AlienTests
 	public void TheCommanderIsTintedAndScaledAndShotCoresKillAShipButNotABorderPatrol()
 	{
 		Start();
+		// Asking for more commanders than ships that can be one marks each of those once.
+		Levels.Hunter.GetComponent<GameplayHunter>().m_commanderCount = 2;
+		Transform tentacles = Levels.Ships[0].transform.Find("tentacles");
+		new GameObject("old").transform.parent = tentacles;
 		Run(2);
+		Assert.True(Shows("FIND THE TARGET"));
+		Assert.Equal(10, tentacles.childCount);
+		Assert.Null(tentacles.Find("old"));
 		Assert.Equal(1.2f, Levels.Ships[0].transform.localScale.x, 3);
 		Color tint = Levels.Ships[0].transform.Find("core").renderer.material.GetColor("_TintColor");
 		Assert.Equal(0.2f, tint.r, 3);
@@ -282,6 +289,14 @@ public class SimplePlayerTests
 		Vector3 moved = player.position - start;
 		Assert.Equal(12f, moved.magnitude, 0);
 		Assert.Equal(12f * Mathf.Cos(30f * Mathf.Deg2Rad), moved.x, 0);
+
+		// Pitch stops at straight up and straight down.
+		foreach (float turn in new[] { 10f, -10f })
+		{
+			Run(24, "TurnY", turn);
+			Assert.Equal(turn / 10f, Levels.SimplePlayer.transform.Find("Camera").forward.y, 3);
+			Assert.Equal(turn / 10f, Levels.SniperCameraBody.transform.Find("Camera").forward.y, 3);
+		}
 	}
 }
 
