@@ -62,12 +62,11 @@ public class GameplayHunter : MonoBehaviour
 		int j = 0;
 		// Picks random enemies, each once, until m_commanderCount are marked or no other one can be
 		// a commander.
-		while (i < m_commanderCount && AlienEnemy.EnemyList.Exists(e => e.m_canBeCommander && !e.m_borderPatrol && !m_commanders.Contains(e)))
+		System.Predicate<AlienEnemy> eligible = e => e.m_canBeCommander && !e.m_borderPatrol && !m_commanders.Contains(e);
+		while (i < m_commanderCount && AlienEnemy.EnemyList.Exists(eligible))
 		{
 			j = Random.Range(0, AlienEnemy.EnemyList.Count);
-			if (AlienEnemy.EnemyList[j].m_canBeCommander &&
-				!AlienEnemy.EnemyList[j].m_borderPatrol &&
-				!m_commanders.Contains(AlienEnemy.EnemyList[j]))
+			if (eligible(AlienEnemy.EnemyList[j]))
 			{
 				AlienEnemy.EnemyList[j].SetAsCommander();
 				m_commanders.Add(AlienEnemy.EnemyList[j]);
